@@ -355,4 +355,37 @@ namespace Megafon
             src.Play();
         }
     }
+
+    /// <summary>
+    /// Builds the item's prefab. It is built inactive, so every field is set before its behaviours
+    /// wake, as HeldLoop copies its clip in Awake.
+    /// </summary>
+    internal static class ItemSpawner
+    {
+        public static GameObject Build()
+        {
+            var root = new GameObject("Megafon");
+            root.SetActive(false);
+            Object.DontDestroyOnLoad(root);
+            root.AddComponent<PhysGrabObject>();
+            var parts = ImportedModel.Build(root.transform, "megafon.mvm.gz");
+            // Each emissive part pulses its emission and a light in its own color.
+            foreach (var part in parts)
+            {
+                if (part.Emission <= 0f) continue;
+                var glow = part.Transform.gameObject.AddComponent<Glow>();
+                glow.color = part.Color;
+                glow.lightSource = part.Transform.gameObject.AddComponent<Light>();
+                glow.lightSource.color = part.Color;
+            }
+            parts[parts.Count - 1].Transform.gameObject.AddComponent<Spinner>();
+            var clip = EmbeddedAudio.Load("megafon.wav");
+            root.AddComponent<HeldLoop>().clip = clip;
+            root.AddComponent<HeldPulse>().clip = EmbeddedAudio.Load("megafon.wav", 2f);
+            root.AddComponent<ImpactSound>().clip = clip;
+            root.AddComponent<LoudImpact>().clip = clip;
+            root.AddComponent<BlindOnHold>();
+            return root;
+        }
+    }
 }
