@@ -42,7 +42,7 @@ namespace Megafon
             // the defaults of mono, 44100 Hz and 16 bits apply.
             while (pos + 8 <= bytes.Length)
             {
-                string id = string.Concat(((char)bytes[pos]).ToString(), ((char)bytes[pos + 1]).ToString(), ((char)bytes[pos + 2]).ToString(), ((char)bytes[pos + 3]).ToString());
+                string id = System.Text.Encoding.ASCII.GetString(bytes, pos, 4);
                 int size = BitConverter.ToInt32(bytes, pos + 4);
                 if (id == "fmt ")
                 {

@@ -241,9 +241,7 @@ namespace Megafon
             if (!held) return;
             // The flicker stays at about 0.88 to 1.0 of full strength.
             float flicker = 0.88f + 0.12f * Mathf.PerlinNoise(Time.time * 9f, 0.5f);
-            Color col = new Color(1f, 0.97f, 0.85f);
-            float s = 1.0f * flicker;
-            BlindOverlay.Request(col, s);
+            BlindOverlay.Request(new Color(1f, 0.97f, 0.85f), flicker);
         }
     }
 
